@@ -669,13 +669,14 @@ namespace AutoShutdown
                     SettingsManager.SelectedAction = Actions.Hibernate;
                 }
             }
-            // The time mode is stored in ShutdownMode. The countdown itself is only recomputed
-            // from it in InitSettings.
+            // The time mode is stored in ShutdownMode, and the timer gets that mode's countdown as
+            // InitSettings computes it.
             if(rdo == rdoShutdownMinutes)
             {
                 if(isChecked == true)
                 {
                     SettingsManager.ShutdownMode = ShutdownTimes.Timeout;
+                    Time_Keeper.AdjustActionTimeout(TimeSpan.FromMinutes(SettingsManager.ShutdownInMinutes));
                 }
             }
             else if(rdo == rdoShutdownDateTime)
@@ -683,6 +684,7 @@ namespace AutoShutdown
                 if(isChecked)
                 {
                     SettingsManager.ShutdownMode = ShutdownTimes.DateTime;
+                    Time_Keeper.AdjustActionTimeout(SettingsManager.ShutdownAtTime.Subtract(DateTime.Now));
                 }
             }
 
@@ -741,9 +743,9 @@ namespace AutoShutdown
         /// <param name="e">The <see cref="AutoShutdown.Controls.NumericTextBox.ValueChangedEventArgs"/> instance containing the event data.</param>
         void ntxtShutdownMinutes_ValueChanged(object sender, NumericTextBox.ValueChangedEventArgs e)
         {
-            // The value is stored immediately. Like the time mode, it only feeds the timer when
-            // InitSettings runs.
+            // The value is stored immediately, and feeds the timer while the mode is Timeout.
             SettingsManager.ShutdownInMinutes = e.NewValue;
+            if (SettingsManager.ShutdownMode == ShutdownTimes.Timeout) Time_Keeper.AdjustActionTimeout(TimeSpan.FromMinutes(e.NewValue));
         }
 
         /// <summary>
@@ -808,6 +810,7 @@ namespace AutoShutdown
                 nt.Hour, nt.Minute, nt.Second);
 
             SettingsManager.ShutdownAtTime = result;
+            if (SettingsManager.ShutdownMode == ShutdownTimes.DateTime) Time_Keeper.AdjustActionTimeout(result.Subtract(DateTime.Now));
         }
 
         void ntxWarnTimeout_ValueChanged(object sender, NumericTextBox.ValueChangedEventArgs e)
@@ -907,22 +910,32 @@ namespace AutoShutdown
                         // Storing the pid in the Tag is what lets HotKey_Manager_HotkeysPressed
                         // map a press back to this action.
                         btnSetCboLockComputer.Tag = pid;
+                        hk.Enabled = chkLockComputer_HotKeys.IsChecked == true;
+                        SettingsManager.HotKey_LockWindows = hk;
                         break;
                     case "btnSetCboRestartComputer":
                         lblCboRestartComputer.Content = hk.ToString();
                         btnSetCboRestartComputer.Tag = pid;
+                        hk.Enabled = chkRestartComputer_HotKeys.IsChecked == true;
+                        SettingsManager.HotKey_RestartSystem = hk;
                         break;
                     case "btnSetCboTurnOffComputer":
                         lblCboTurnOffComputer.Content = hk.ToString();
                         btnSetCboTurnOffComputer.Tag = pid;
+                        hk.Enabled = chkTurnOffComputer_HotKeys.IsChecked == true;
+                        SettingsManager.HotKey_ShutdownSystem = hk;
                         break;
                     case "btnSetCboGoToStandBy":
                         lblCboGoToStandBy.Content = hk.ToString();
                         btnSetCboGoToStandBy.Tag = pid;
+                        hk.Enabled = chkGoToStandBy_HotKeys.IsChecked == true;
+                        SettingsManager.HotKey_StandBy = hk;
                         break;
                     case "btnSetCboGoToHibernation":
                         lblCboGoToHibernation.Content = hk.ToString();
                         btnSetCboGoToHibernation.Tag = pid;
+                        hk.Enabled = chkGoToHibernation_HotKeys.IsChecked == true;
+                        SettingsManager.HotKey_Hibernate = hk;
                         break;
                 }
             }

@@ -82,8 +82,8 @@ namespace AutoShutdown
 
             if (idleTimeInfo.IdleTime >= secondsLeft)
             {
-                // ActionWarningExpired is never cleared in this class, so the warning fires at
-                // most once per TimeKeeper.
+                // ActionWarningExpired is cleared once idle time drops below the warning point, so
+                // the warning fires once each time the user goes idle.
                 if (!ActionWarningExpired)
                 {
                     ActionWarningExpired = true;
@@ -92,6 +92,10 @@ namespace AutoShutdown
                         ActionWarningTimerExpired(this, null);
                     }
                 }
+            }
+            else
+            {
+                ActionWarningExpired = false;
             }
         }
 

@@ -141,8 +141,7 @@ namespace AutoShutdown.Controls
 
         private void NumericTextBox_TextChanged(object sender, TextChangedEventArgs e)
         {          
-            // Reports the parsed text as the new value without storing it, so Value keeps the last
-            // number assigned to it.
+            // Stores the parsed text as the new value and reports it.
             int oldValue = this.Value;
             string currentText = this.Text.Trim();            
 
@@ -166,6 +165,7 @@ namespace AutoShutdown.Controls
                 return;
             }                                   
 
+            this._value = newValue;
             OnValueChanged(oldValue, newValue);            
         }
 
