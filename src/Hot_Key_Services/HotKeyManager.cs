@@ -97,13 +97,16 @@ namespace AutoShutdown.Hot_Key_Services
         {
             if (msg == WM_HOTKEY)
             {
-                int id = wParam.ToInt32();
-                foreach (var combo in _hotKeys.Values.Where(k => k.PID == id).ToList())
+                foreach (var combo in _hotKeys.Values)
                 {
-                    handled = true;
-                    if (HotkeysPressed != null)
+                    if (combo.PID == wParam.ToInt32())
                     {
-                        HotkeysPressed(this, new HotKeyEventArgs(combo));
+                        handled = true;
+                        if (HotkeysPressed != null)
+                        {
+                            HotkeysPressed(this, new HotKeyEventArgs(combo));
+                        }
+                        break;
                     }
                 }
             }

@@ -68,11 +68,9 @@ namespace AutoShutdown.Tests
             File.WriteAllText(SettingsFile, "not a settings file");
 
             SettingsManager.InitSettings();
-            Assert.Equal(60, SettingsManager.ShutdownInMinutes);
 
-            SettingsManager.ShutdownInMinutes = 5;
-            SettingsManager.InitSettings();
-            Assert.Equal(5, SettingsManager.ShutdownInMinutes);
+            Assert.Equal(60, SettingsManager.ShutdownInMinutes);
+            Assert.Contains("<ShutdownInMinutes>60</ShutdownInMinutes>", File.ReadAllText(SettingsFile));
         }
 
         [Fact]
