@@ -48,7 +48,7 @@ namespace AutoShutdown
             }
 
             var retInfo = new IdleTimeInfo();
-            retInfo.LastInputTime = DateTime.Now.AddMilliseconds(-1 * (Environment.TickCount - lastInputInfo.dwTime));
+            retInfo.LastInputTime = DateTime.Now.AddMilliseconds(-1 * (Environment.TickCount - lastInputTicks));
             // Milliseconds-only constructor; 60000 gives 00:01:00.
             retInfo.IdleTime = new TimeSpan(0, 0, 0, 0, idleTicks);
             retInfo.SystemUptimeMilliseconds = systemUptime;

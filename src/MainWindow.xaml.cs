@@ -161,9 +161,10 @@ namespace AutoShutdown
 
         private void trayIcon_TrayLeftMouseUp(object sender, RoutedEventArgs e)
         {
-            // Restoring from the tray hides the icon again. WindowStateChanged_Handler shows it
-            // the next time the window is minimized.
+            // Restoring from the tray hides the icon again and puts the window back in the
+            // taskbar. WindowStateChanged_Handler shows the icon the next time it is minimized.
             this.WindowState = WindowState.Normal;
+            this.ShowInTaskbar = true;
             TrayIcon.Visibility = Visibility.Collapsed;
         }
 

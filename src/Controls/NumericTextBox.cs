@@ -96,7 +96,7 @@ namespace AutoShutdown.Controls
                 // With DoubleOtt set, 7 shows as "07" and 12 stays "12". Once the handlers are
                 // attached, setting Text fires TextChanged, which raises ValueChanged before the
                 // call below raises it again.
-                this.Text = (DoubleOtt && value < 10) ? "0" + this._value.ToString() : this._value.ToString();
+                this.Text = (DoubleOtt && value >= 0 && value < 10) ? "0" + this._value.ToString() : this._value.ToString();
                 OnValueChanged(oldValue, this._value);
             }
         }
@@ -149,7 +149,7 @@ namespace AutoShutdown.Controls
             {
                 // A leading minus is accepted only when Minimum is negative. Otherwise the text is
                 // ignored.
-                if (this.Minimum < 0) currentText = currentText.Substring(1).Trim();
+                if (this.Minimum < 0) currentText = "-" + currentText.Substring(1).Trim();
                 else
                 {
                     e.Handled = true;
@@ -187,7 +187,7 @@ namespace AutoShutdown.Controls
             }
 
             // Digit key names end in the digit, e.g. D5 and NumPad5, so EndsWith covers both rows.
-            for (int i = Numbers.Length-1; i > 0; i--)
+            for (int i = Numbers.Length-1; i >= 0; i--)
             {
                 if (key.EndsWith(Numbers[i]))
                 {

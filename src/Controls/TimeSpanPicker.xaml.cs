@@ -71,7 +71,9 @@ namespace AutoShutdown.Controls
         /// </summary>
         private void Value_Changed(object sender, NumericTextBox.ValueChangedEventArgs e)
         {
-            OnValueChanged(new TimeSpan());
+            var oldValue = _value;
+            _value = this.Value;
+            OnValueChanged(oldValue);
         }
                 
 
