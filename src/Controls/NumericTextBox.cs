@@ -25,7 +25,7 @@ namespace AutoShutdown.Controls
         public NumericTextBox()
         {
             // Setup waits for Initialized, which fires after XAML has applied property values such
-            // as DoubleOtt.
+            // as DoubleDigits.
             Initialized += NumericTextBox_Initialized;
         }
 
@@ -64,11 +64,11 @@ namespace AutoShutdown.Controls
         /// <summary>
         /// Determines whether the TextBox displays single digits as double numbers (e.g. 01 instead of 1)
         /// </summary>
-        private bool _dblOtt = false;
-        public bool DoubleOtt 
+        private bool _doubleDigits = false;
+        public bool DoubleDigits 
         {
-            get { return _dblOtt; }
-            set { _dblOtt = value; }
+            get { return _doubleDigits; }
+            set { _doubleDigits = value; }
         }
 
         /// <summary>
@@ -93,10 +93,10 @@ namespace AutoShutdown.Controls
             {
                 int oldValue = this._value;
                 this._value = value;
-                // With DoubleOtt set, 7 shows as "07" and 12 stays "12". Once the handlers are
+                // With DoubleDigits set, 7 shows as "07" and 12 stays "12". Once the handlers are
                 // attached, setting Text fires TextChanged, which raises ValueChanged before the
                 // call below raises it again.
-                this.Text = (DoubleOtt && value >= 0 && value < 10) ? "0" + this._value.ToString() : this._value.ToString();
+                this.Text = (DoubleDigits && value >= 0 && value < 10) ? "0" + this._value.ToString() : this._value.ToString();
                 OnValueChanged(oldValue, this._value);
             }
         }
@@ -173,7 +173,7 @@ namespace AutoShutdown.Controls
         {
             int oldValue = this.Value;
             string key = e.Key.ToString();
-            int sub = -1;
+            int digit = -1;
 
             // A minus key only passes when Minimum is negative and the box is still empty, so a
             // sign can only start the text.
@@ -191,13 +191,13 @@ namespace AutoShutdown.Controls
             {
                 if (key.EndsWith(Numbers[i]))
                 {
-                    sub = Convert.ToInt32(Numbers[i]);
+                    digit = Convert.ToInt32(Numbers[i]);
                     break;
                 }
             }
 
             // Keys that are not digits raise nothing.
-            if (sub == -1)
+            if (digit == -1)
             {
                 e.Handled = true;
                 return;
@@ -227,8 +227,8 @@ namespace AutoShutdown.Controls
             }
             else
             {
-                if (Value + -1 >= Minimum)
-                    Value += -1;
+                if (Value - 1 >= Minimum)
+                    Value -= 1;
                 else if (this.RollOverMinMax) Value = Maximum;
             }
         }
