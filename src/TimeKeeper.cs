@@ -78,9 +78,9 @@ namespace AutoShutdown
             var idleTimeInfo = IdleTimeDetector.GetIdleTimeInfo();
             // Warning point is ActionTimeout minus the alert seconds. A 30 minute timeout with a
             // 60 second alert warns at 29 minutes idle.
-            var secondsLeft = ActionTimeout.Subtract(TimeSpan.FromSeconds(SettingsManager.AlertBeforeAction_Timeout));
+            var warningPoint = ActionTimeout.Subtract(TimeSpan.FromSeconds(SettingsManager.AlertBeforeAction_Timeout));
 
-            if (idleTimeInfo.IdleTime >= secondsLeft)
+            if (idleTimeInfo.IdleTime >= warningPoint)
             {
                 // ActionWarningExpired is cleared once idle time drops below the warning point, so
                 // the warning fires once each time the user goes idle.
