@@ -837,9 +837,9 @@ namespace AutoShutdown
 
         private void Hotkey_Creator_HotKeySet(object sender, HotKeyComboSetEventArgs e)
         {
-            KeyModifiers isCtrl = e.HotKey1;
-            KeyModifiers isAlt = e.HotKey2;
-            KeyModifiers isShift = e.HotKey3;
+            KeyModifiers isCtrl = e.Mod1;
+            KeyModifiers isAlt = e.Mod2;
+            KeyModifiers isShift = e.Mod3;
             string keyStr = e.TheKey;
 
             //convert the str to a Key enum value

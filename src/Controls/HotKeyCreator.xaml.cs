@@ -51,17 +51,17 @@ namespace AutoShutdown.Controls
     /// </summary>
     public class HotKeyComboSetEventArgs : EventArgs
     {
-        public KeyModifiers HotKey1 { get; private set; }
-        public KeyModifiers HotKey2 { get; private set; }
-        public KeyModifiers HotKey3 { get; private set; }
+        public KeyModifiers Mod1 { get; private set; }
+        public KeyModifiers Mod2 { get; private set; }
+        public KeyModifiers Mod3 { get; private set; }
         public string TheKey { get; private set; }
         public string CallerID { get; private set; }
 
-        public HotKeyComboSetEventArgs(KeyModifiers hotKey1, KeyModifiers hotKey2, KeyModifiers hotKey3, string theKey, string callerID)
+        public HotKeyComboSetEventArgs(KeyModifiers mod1, KeyModifiers mod2, KeyModifiers mod3, string theKey, string callerID)
         {
-            HotKey1 = hotKey1;
-            HotKey2 = hotKey2;
-            HotKey3 = hotKey3;
+            Mod1 = mod1;
+            Mod2 = mod2;
+            Mod3 = mod3;
             TheKey = theKey;
             CallerID = callerID;
         }
